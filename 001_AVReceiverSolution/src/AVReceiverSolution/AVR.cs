@@ -1,6 +1,5 @@
 using Crestron.RAD.Common.Enums;
 using Crestron.RAD.Common.Interfaces;
-using Crestron.RAD.Common.Interfaces.Device;
 using Crestron.RAD.Common.Transports;
 using Crestron.RAD.DeviceTypes.RADAVReceiver;
 using Janus.Crestron.JBL.MA_Series;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Crestron.RAD.Common;
 using Crestron.RAD.Common.Enums;
-using Crestron.RAD.Common.Interfaces.Device;
 using Crestron.RAD.Common.Transports;
 using Crestron.RAD.DeviceTypes.RADAVReceiver;
 using Janus.Crestron.JBL.MA_Series;
