@@ -10,9 +10,9 @@ namespace Janus.Comms
     /// </summary>
     sealed class UDPBroadcast : Socket
 {
-        private static readonly Debug.Debug DBG = new Debug.Debug(typeof(UDP).FullName);
+        private static readonly Debug.Debug DBG = new Debug.Debug(typeof(UDPBroadcast).FullName);
 
-        private Crestron.SimplSharp.CrestronSockets.UDPServer _client;
+        private UDPServer _client;
 
         public UDPBroadcast()
         {
@@ -163,7 +163,7 @@ namespace Janus.Comms
         }
 
 
-        private void _onCrestronSocketReceive(Crestron.SimplSharp.CrestronSockets.UDPServer myUDPClient, int numberOfBytesReceived)
+        private void _onCrestronSocketReceive(UDPServer myUDPClient, int numberOfBytesReceived)
         {
             // A count of zero or less does not re-arm receiving, so reception stops there.
             if (numberOfBytesReceived > 0)
@@ -178,7 +178,7 @@ namespace Janus.Comms
             }
         }
 
-        private void _onCrestronSocketSend(Crestron.SimplSharp.CrestronSockets.UDPServer myUDPClient, int numberOfBytesSent)
+        private void _onCrestronSocketSend(UDPServer myUDPClient, int numberOfBytesSent)
         {
             DBG.d("Asynchronous sent " + numberOfBytesSent + " bytes");
             Raise_TX(this, numberOfBytesSent);

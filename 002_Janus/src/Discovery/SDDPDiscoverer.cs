@@ -25,7 +25,7 @@ namespace Janus.Discovery
         private static readonly char[] EOLCHARS = new char[] { '\r', '\n' };
         private bool _discoveryOn;
         private Locker _udpLocker = new Locker();
-        private UDP _udp;
+        private UDPBroadcast _udp;
         private string[] _deviceTypes = new string[] { };
         private int _typeIndex;
         private int _pollPeriod = DEFAULT_POLL_PERIOD;
@@ -70,10 +70,10 @@ namespace Janus.Discovery
                 {
                     DBG.i("Starting SDDP discovery"); //$NON-NLS-1$
                     _deviceTypes = deviceTypes;
-                    _udp = new UDP();
+                    _udp = new UDPBroadcast();
                     _udp.DataRX += _dataReceive;
                     _udp.SocketStatusChange += _onConnectionChange;
-                    _udp.ConnectTo("239.255.255.250", 1902);
+                    _udp.ConnectTo(SearchAddress, 1902);
                 }
             }
         }
@@ -99,6 +99,8 @@ namespace Janus.Discovery
                 _stopPollingTimer();
             }
         }
+
+        public string SearchAddress { get; set; } = "239.255.255.250"; // where StartDiscovery searches (the SDDP group by default)
 
         public bool DiscoveryOn
         {

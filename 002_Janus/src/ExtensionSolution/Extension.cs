@@ -9,7 +9,6 @@ using Crestron.SimplSharp;
 using Janus.Crestron.JBL.MA_Series;
 using Janus.Debug;
 using Janus.ExtensionUI;
-using Crestron.RAD.Common.Events;
 
 namespace ExtensionSolution
 {
