@@ -66,6 +66,18 @@ namespace ReceiverStandIn
             Stop();
         }
 
+        /// <summary>
+        /// The value stored for a command (what the last set sent), null when none was set.
+        /// </summary>
+        public byte[] Value(char command)
+        {
+            lock (_lock)
+            {
+                byte[] stored;
+                return _values.TryGetValue((byte)command, out stored) ? stored : null;
+            }
+        }
+
         private async Task _accept(TcpListener listener)
         {
             while (true)

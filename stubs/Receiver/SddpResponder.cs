@@ -15,7 +15,7 @@ namespace ReceiverStandIn
 
         private readonly IPEndPoint _local;
         private System.Net.Sockets.Socket _socket;
-        private IPEndPoint _lastSearcher;
+        private volatile IPEndPoint _lastSearcher;
         private int _answered;
 
         /// <summary>
@@ -57,10 +57,11 @@ namespace ReceiverStandIn
             {
                 return;
             }
-            if (_lastSearcher != null)
+            var searcher = _lastSearcher;
+            if (searcher != null)
             {
-                Console.WriteLine("SDDP: NOTIFY OFFLINE to " + _lastSearcher);
-                socket.SendTo(Encoding.ASCII.GetBytes("NOTIFY OFFLINE SDDP/1.0\r\n" + _headers()), _lastSearcher);
+                Console.WriteLine("SDDP: NOTIFY OFFLINE to " + searcher);
+                socket.SendTo(Encoding.ASCII.GetBytes("NOTIFY OFFLINE SDDP/1.0\r\n" + _headers()), searcher);
             }
             socket.Dispose();
         }
@@ -77,14 +78,14 @@ namespace ReceiverStandIn
             {
                 while (true)
                 {
-                    var result = await socket.ReceiveFromAsync(new ArraySegment<byte>(buffer), SocketFlags.None, new IPEndPoint(IPAddress.Any, 0));
+                    var result = await socket.ReceiveFromAsync(new ArraySegment<byte>(buffer), SocketFlags.None, new IPEndPoint(IPAddress.Any, 0)).ConfigureAwait(false);
                     string msg = Encoding.ASCII.GetString(buffer, 0, result.ReceivedBytes);
                     if (msg.StartsWith("SEARCH "))
                     {
                         var searcher = (IPEndPoint)result.RemoteEndPoint;
                         Console.WriteLine("SDDP: answering " + msg.Substring(0, msg.IndexOf('\r') < 0 ? msg.Length : msg.IndexOf('\r')) + " from " + searcher);
+                        _lastSearcher = searcher;  // before replying: the searcher may stop us as soon as it has the reply
                         socket.SendTo(Encoding.ASCII.GetBytes("SDDP/1.0 200 OK\r\n" + _headers()), searcher);
-                        _lastSearcher = searcher;
                         Interlocked.Increment(ref _answered);
                     }
                 }
