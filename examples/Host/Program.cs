@@ -89,6 +89,10 @@ namespace Host
                     if (values != null)
                     {
                         object result = method.Invoke(target, values);
+                        if (result is System.Collections.IEnumerable && !(result is string))
+                        {
+                            result = string.Join(", ", ((System.Collections.IEnumerable)result).Cast<object>());
+                        }
                         return name + (method.ReturnType == typeof(void) ? "" : " -> " + result);
                     }
                 }

@@ -1,4 +1,4 @@
-// Stands in for the receiver: runs the Receiver until Ctrl+C. Usage: Receiver [ADDRESS] (default 127.0.0.1).
+// Stands in for the receiver: runs the Receiver and its SDDP side until Ctrl+C. Usage: Receiver [ADDRESS [SDDP_ADDRESS]] (default 127.0.0.1, 127.0.0.2).
 using System;
 using System.Threading;
 
@@ -16,8 +16,10 @@ namespace ReceiverStandIn
                 stop.Set();
             };
             using (Receiver receiver = new Receiver(address))
+            using (SddpResponder sddp = new SddpResponder(args.Length > 1 ? args[1] : "127.0.0.2"))
             {
                 receiver.Start();
+                sddp.Start();
                 Console.WriteLine("Ctrl+C stops");
                 stop.WaitOne();
             }

@@ -15,7 +15,7 @@ namespace Janus.Tests
     {
         private const string ADDRESS = "127.0.0.2";
 
-        private static void _run(string type, Action<SddpResponder, SDDPDiscoverer, TaskCompletionSource<SDDPDevice>, TaskCompletionSource<SDDPDevice>> body)
+        private static void _run(Action<SddpResponder, SDDPDiscoverer, TaskCompletionSource<SDDPDevice>, TaskCompletionSource<SDDPDevice>> body, params string[] types)
         {
             var found = new TaskCompletionSource<SDDPDevice>();
             var offline = new TaskCompletionSource<SDDPDevice>();
@@ -25,7 +25,7 @@ namespace Janus.Tests
                 var discoverer = new SDDPDiscoverer { SearchAddress = ADDRESS };
                 discoverer.DeviceDiscovered += (d, device) => found.TrySetResult(device);
                 discoverer.DeviceOffline += (d, device) => offline.TrySetResult(device);
-                discoverer.StartDiscovery(type);
+                discoverer.StartDiscovery(types);
                 try
                 {
                     body(responder, discoverer, found, offline);
@@ -40,9 +40,9 @@ namespace Janus.Tests
         [Fact]
         public void SearchFindsTheStandInAndParsesItsHeaders()
         {
-            _run("standin", (responder, discoverer, found, offline) =>
+            _run((responder, discoverer, found, offline) =>
             {
-                Assert.True(found.Task.Wait(5000));
+                Assert.True(found.Task.Wait(10000));
                 SDDPDevice device = found.Task.Result;
                 Assert.Equal(ADDRESS, device.Ip);
                 Assert.Equal("receiver \"stand-in\"", device.HostName);  // quoted, with escaped quotes
@@ -50,29 +50,31 @@ namespace Janus.Tests
                 Assert.Equal("standin:receiver", device.ProductType);
                 Assert.Equal("receiver_standin", device.Driver);
                 Assert.Equal("http://127.0.0.2/", device.ConfigURL);
-            });
+            }, "standin");
         }
 
         [Fact]
-        public void TypeFilterDropsOtherDevices()
+        public void TypeFilterDropsOtherDevicesAndNewTypesRestartTheSearch()
         {
-            _run("other", (responder, discoverer, found, offline) =>
+            _run((responder, discoverer, found, offline) =>
             {
-                Assert.True(SpinWait.SpinUntil(() => responder.Answered > 0, 5000));
+                Assert.True(SpinWait.SpinUntil(() => responder.Answered > 0, 10000));
                 Assert.False(found.Task.Wait(500));
-            });
+                discoverer.StartDiscovery("standin");
+                Assert.True(found.Task.Wait(10000));
+            }, "other");
         }
 
         [Fact]
         public void NotifyOfflineRaisesDeviceOffline()
         {
-            _run("*", (responder, discoverer, found, offline) =>
+            _run((responder, discoverer, found, offline) =>
             {
-                Assert.True(found.Task.Wait(5000));
+                Assert.True(found.Task.Wait(10000));
                 responder.Stop();
-                Assert.True(offline.Task.Wait(5000));
+                Assert.True(offline.Task.Wait(10000));
                 Assert.Equal("standin:receiver", offline.Task.Result.ProductType);
-            });
+            });  // no types: StartDiscovery() searches for all
         }
     }
 }

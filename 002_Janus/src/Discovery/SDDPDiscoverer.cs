@@ -50,6 +50,7 @@ namespace Janus.Discovery
         public virtual void StartDiscovery(params string[] deviceTypes)
         {
             DBG.v("StartDiscovery");
+            deviceTypes = deviceTypes.Length == 0 ? new string[] { "*" } : deviceTypes;  // StartDiscovery() binds here, with none
             using (_udpLocker.Acquire())
             {
                 // Compares the requested types with the current ones element by element. If they
@@ -70,6 +71,7 @@ namespace Janus.Discovery
                 {
                     DBG.i("Starting SDDP discovery"); //$NON-NLS-1$
                     _deviceTypes = deviceTypes;
+                    _typeIndex = 0;
                     _udp = new UDPBroadcast();
                     _udp.DataRX += _dataReceive;
                     _udp.SocketStatusChange += _onConnectionChange;
@@ -93,7 +95,7 @@ namespace Janus.Discovery
             }
             else if (Socket.J_SocketStatus.UNINITIALISED == status)
             {
-                // _discoveryOn is cleared only on UNINITIALISED, so other non-connected states
+                // Here _discoveryOn is cleared only on UNINITIALISED (StopDiscovery clears it too), so other non-connected states
                 // leave the poll timer running.
                 _discoveryOn = false;
                 _stopPollingTimer();
@@ -144,6 +146,7 @@ namespace Janus.Discovery
             using (_udpLocker.Acquire())
             {
                 _stopPollingTimer();
+                _discoveryOn = false;  // so a restart searches again
                 if (_udp != null)
                 {
                     _udp.Disconnect();
