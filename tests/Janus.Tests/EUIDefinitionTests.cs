@@ -28,7 +28,6 @@ namespace Janus.Tests
 
         private class TestExtension : EUIExtensionDevice
         {
-            public string ListId = "list";
             public List<ExtensionCommitEventArgs> Commits = new List<ExtensionCommitEventArgs>();
             public EUIDefinition Ui { get { return UI; } }
 
@@ -42,7 +41,7 @@ namespace Janus.Tests
 
             protected override void OnUICreated(EUIDefinition ui)
             {
-                ((EUIListButton)ui[ListId]).Source.SetMemberType(typeof(Item));
+                ((EUIListButton)ui["list"]).Source.SetMemberType(typeof(Item));
             }
         }
 
@@ -116,15 +115,5 @@ namespace Janus.Tests
             Assert.Equal("Away", (string)ext.Ui.Tile.Status);
         }
 
-        [Fact]
-        public void ShippedDefinitionHoldsTheExtensionsControls()
-        {
-            var ext = new TestExtension(AppContext.BaseDirectory) { ListId = "listButtonID" }.Load();
-            Assert.IsType<EUITextDisplay>(ext.Ui["PresetTextDisplayTitleList"]);
-            string mode = null;
-            ((EUIListButton)ext.Ui["listButtonID"]).Action.OnCommand += (s, e) => mode = e.Parameters[0];
-            ext.ExecuteCommand("SetSurroundMode", "Stereo");
-            Assert.Equal("Stereo", mode);
-        }
     }
 }

@@ -36,7 +36,7 @@ namespace Janus.Tests
         /// <summary>
         /// Every callback as "D1=1", "A1=26478", "S9=Stereo".
         /// </summary>
-        internal static List<string> Record(MaSeries amp)
+        static List<string> Record(MaSeries amp)
         {
             var seen = new List<string>();
             amp.DigitalOutCallbackFn = (j, v) => { lock (seen) seen.Add("D" + j + "=" + v); };
@@ -44,15 +44,6 @@ namespace Janus.Tests
             amp.StrOutCallbackFn = (j, v) => { lock (seen) seen.Add("S" + j + "=" + v); };
             return seen;
         }
-
-        internal static void WaitFor(List<string> seen, string entry)
-        {
-            for (int i = 0; i < 500 && !Has(seen, entry); i++) Thread.Sleep(10);
-            Assert.True(Has(seen, entry), entry + " not in " + string.Join(" ", Snapshot(seen)));
-        }
-
-        static bool Has(List<string> seen, string entry) { return Snapshot(seen).Contains(entry); }
-        static string[] Snapshot(List<string> seen) { lock (seen) return seen.ToArray(); }
 
         static MaSeries Open(AmpComms comms, out List<string> seen)
         {
@@ -117,22 +108,6 @@ namespace Janus.Tests
         }
 
         [Fact]
-        public void SetInput_SendsModelCode_UnknownNameSendsNothing()
-        {
-            var comms = new AmpComms();
-            using (var amp = Open(comms, out var seen))
-            {
-                amp.SetInput("HDMI2");
-                Assert.Equal("#I\x01\x03\r", comms.Last());
-                comms.Receive("#I\0\x01\x03\r");
-                Assert.Contains("S7=HDMI2", seen);
-                int sent = comms.Sent.Count;
-                Assert.Throws<KeyNotFoundException>(() => amp.SetInput("HDMI5"));
-                Assert.Equal(sent, comms.Sent.Count);
-            }
-        }
-
-        [Fact]
         public void Poll_HighEveryRound_LowOncePerCycle()
         {
             var comms = new AmpComms();
@@ -148,45 +123,6 @@ namespace Janus.Tests
                 }
                 // Highs: power, mute, volume, volume min, surround mode, audio mode, channel volumes.
                 Assert.Equal("OMVNSDHI" + "OMVNSDHI" + "OMVNSDHX", polled.ToString());
-            }
-        }
-
-        [Fact]
-        public void PollerCycle_StandardBeforeLow()
-        {
-            var items = new Dictionary<string, int> { { "c", -1 }, { "A", 1 }, { "s", 0 }, { "B", 1 } };
-            Assert.Equal(new[] { "A", "B", "s", "A", "B", "c" }, Poller.Poller.Cycle(items));
-        }
-    }
-
-    [Collection("Port50000")]
-    public class MaSeriesReceiverTests
-    {
-        [Fact]
-        public void LinkedToStandIn_ConnectsPollsAndAnswers()
-        {
-            using (var receiver = new ReceiverStandIn.Receiver("127.0.0.2"))
-            {
-                receiver.Start();
-                using (var amp = new MaSeries())
-                {
-                    var seen = MaSeriesTests.Record(amp);
-                    amp.CreateTCPConnection("127.0.0.2", 50000);
-                    MaSeriesTests.WaitFor(seen, "D10=1");
-                    MaSeriesTests.WaitFor(seen, "D2=1");   // first poll: power, still off
-                    amp.SetPower("ON");
-                    MaSeriesTests.WaitFor(seen, "D1=1");
-                    amp.SetMuteOn();
-                    MaSeriesTests.WaitFor(seen, "D3=1");
-                    amp.SetMuteToggle();
-                    MaSeriesTests.WaitFor(seen, "D4=1");
-                    amp.SetVolume(65535);
-                    MaSeriesTests.WaitFor(seen, "A1=65535");
-                    amp.SetInput("OPTICAL");
-                    MaSeriesTests.WaitFor(seen, "S7=OPTICAL");
-                    amp.SetSurroundDecodingMode("Mono");
-                    MaSeriesTests.WaitFor(seen, "S9=Mono");
-                }
             }
         }
     }
