@@ -42,6 +42,7 @@ namespace Janus.Tests
             protected override void OnUICreated(EUIDefinition ui)
             {
                 ((EUIListButton)ui["list"]).Source.SetMemberType(typeof(Item));
+                ui.Tile.Status = "Ready";  // before Bind: goes into the property Bind makes
             }
         }
 
@@ -63,6 +64,7 @@ namespace Janus.Tests
             Assert.Equal("Go", (string)button.Label);
             Assert.Equal("icon", (string)ext.Ui.Tile.Icon);
             Assert.Contains("class Item { Name: String }", ext.Commits.Single().ToString());
+            Assert.Contains("Status = \"Ready\"", ext.Commits.Single().ToString());
 
             EUIListButton source = null;
             string[] got = null;

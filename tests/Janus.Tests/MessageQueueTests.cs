@@ -49,7 +49,7 @@ namespace Janus.Tests
             ConnectionStatusChanged += c => { lock (Status) Status.Add(c); };
         }
 
-        public void Add(string msg, BlockTagsType block = BlockTagsType.NONE, int timeout = 2000) { AddMessage(new MessageItem(msg, msg, block, timeout)); }
+        public void Add(object msg, BlockTagsType block = BlockTagsType.NONE, int timeout = 2000) { AddMessage(new MessageItem(msg, msg.ToString(), block, timeout)); }
         public void Immediate(string msg) { SendImmediateMessage(new MessageItem(msg, msg, BlockTagsType.NONE, 2000)); }
         protected override void SendNextPoll() { Polls++; }
         protected override void OnSendHeartbeat() { Heartbeats++; }
@@ -148,6 +148,32 @@ namespace Janus.Tests
                 WaitFor(() => h.IsReady);
                 comms.Reply("b\r");
                 Assert.Equal(new[] { "A", "B", "A" }, comms.SentNow());
+            }
+        }
+
+        [Fact]
+        public void SpacedModeStillTimesOutByteMessages()
+        {
+            var comms = new FakeComms();
+            var h = new LineHandler(2, 0);
+            h.Initialize(comms, false, true);
+            h.Connect();
+            using (h)
+            {
+                h.Add(Encoding.ASCII.GetBytes("A"), timeout: 60);
+                WaitFor(() => comms.SentNow().Count(s => s == "A") == 3);
+            }
+        }
+
+        [Fact]
+        public void BaseInputHandlerEndsOnEmptyBuffer()
+        {
+            var comms = new FakeComms();
+            using (var h = new MessageHandler.MessageHandler())
+            {
+                h.Initialize(comms);
+                h.Connect();
+                Assert.True(System.Threading.Tasks.Task.Run(() => comms.Reply("x\r")).Wait(2000));
             }
         }
 

@@ -60,9 +60,9 @@ namespace Janus.Tests
             {
                 Assert.True(SpinWait.SpinUntil(() => responder.Answered > 0, 10000));
                 Assert.False(found.Task.Wait(500));
-                discoverer.StartDiscovery("standin");
+                discoverer.StartDiscovery("standin");  // fewer types than the search has stepped through
                 Assert.True(found.Task.Wait(10000));
-            }, "other");
+            }, "other", "more");
         }
 
         [Fact]

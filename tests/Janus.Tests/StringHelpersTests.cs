@@ -14,11 +14,16 @@ namespace Janus.Tests
         [InlineData("1, 10", new[] { 1, 10 })]
         [InlineData("5-2", new int[0])]           // reversed range adds nothing
         [InlineData("-3,1--2,4", new[] { 4 })]    // malformed ranges are skipped
-        [InlineData("3,3", new[] { 3, 3 })]       // two items keep duplicates
-        [InlineData("3,3,4,3", new[] { 3, 4 })]   // more are made distinct
+        [InlineData("3,3,4,3", new[] { 3, 4 })]   // duplicates are dropped
         public void RangeToList(string text, int[] expected)
         {
             Assert.Equal(expected, StringHelpers.RangeToList(text));
+        }
+
+        [Fact]
+        public void HoursIncludeWholeDays()
+        {
+            Assert.Equal("25:00:04", JStrings.FormatSecondsAsHMMSS(90004));
         }
 
         [Fact]

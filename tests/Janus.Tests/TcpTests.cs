@@ -55,6 +55,26 @@ namespace Janus.Tests
             }
         }
 
+        [Fact]
+        public void PlainWebSocketOpensWithHttp()
+        {
+            var listener = new TcpListener(IPAddress.Parse("127.0.0.2"), 0);
+            listener.Start();
+            using (var ws = new WebSocket { SSL = false })
+            {
+                ws.Initialise("127.0.0.2", ((IPEndPoint)listener.LocalEndpoint).Port, "/x");
+                ws.Connect();
+                using (var peer = listener.AcceptTcpClient())
+                {
+                    peer.ReceiveTimeout = 5000;
+                    var buffer = new byte[4];
+                    peer.GetStream().Read(buffer, 0, 4);
+                    Assert.Equal("GET ", Encoding.ASCII.GetString(buffer));  // an HTTP upgrade, not a TLS handshake
+                }
+            }
+            listener.Stop();
+        }
+
         static string Next(BlockingCollection<string> events)
         {
             Assert.True(events.TryTake(out string item, 5000));

@@ -15,9 +15,9 @@ namespace Janus.Comms
     {
 
         /// <summary>
-        /// Only the wss scheme is built here, whatever the SSL flag is set to.
+        /// The scheme follows the SSL flag: wss when it is set, ws when it is not.
         /// </summary>
-        private string _urlFormat = "wss://{0}{1}";
+        private string _urlFormat = "{0}://{1}{2}";
         private readonly Debug.Debug DBG; //!< the debug object
         private WebSocketClient cws; // !< Custom crestron websocket client
 
@@ -124,7 +124,7 @@ namespace Janus.Comms
                 return;
             }
 
-            string url = string.Format (_urlFormat , host, path);
+            string url = string.Format (_urlFormat , SSL ? "wss" : "ws", host, path);
             DBG.v(String.Format("Websocket URL = {0}",url));
             
             cws.URL = url;

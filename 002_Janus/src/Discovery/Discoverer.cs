@@ -92,14 +92,15 @@ namespace Janus.Discovery
         {
             DBG.d("RaiseDiscovery");
 
-            // Handlers are added and removed under the lock, but the raise runs outside it, so a
-            // handler removed on another thread may still get this call.
-            if (_DeviceDiscovered != null)
+            // Handlers are added and removed under the lock, but the raise runs outside it on a
+            // copy, so a handler removed on another thread may still get this call.
+            var handler = _DeviceDiscovered;
+            if (handler != null)
             {
                 DBG.v("RaiseDiscovery1");
                 // Handlers run on the caller's thread, and an exception from one stops the rest
                 // and goes back to the caller.
-                _DeviceDiscovered(this, found);
+                handler(this, found);
             }
         }
 
@@ -151,10 +152,11 @@ namespace Janus.Discovery
 
             // Raised only when there are subscribers; with none, an offline notice is dropped
             // without any error.
-            if (_DeviceOffline != null)
+            var handler = _DeviceOffline;
+            if (handler != null)
             {
                 DBG.v("RaiseOffline1");
-                _DeviceOffline(this, offline);
+                handler(this, offline);
             }
         }
     }

@@ -202,7 +202,14 @@ namespace Janus.Discovery
         private void _timerCalledBack(AsyncTimer from)
         {
             DBG.d("Discovery timer callback " + from.GetHashCode());
-            _search();
+            using (_udpLocker.Acquire())
+            {
+                // StopDiscovery may have run since the timer fired.
+                if (_udp != null)
+                {
+                    _search();
+                }
+            }
         }
 
         private void _dataReceive(Socket socket, byte[] theData)

@@ -254,8 +254,11 @@ namespace ExtensionSolution
 		public override void Dispose()
 		{
 			DBG.d("HOME Dispose");
-			// The amplifier link is disposed before the base class is torn down.
-			_instance.Dispose();
+			// The amplifier link, if Initialize made one, is disposed before the base class is torn down.
+			if (_instance != null)
+			{
+				_instance.Dispose();
+			}
 			base.Dispose();
 		}
 

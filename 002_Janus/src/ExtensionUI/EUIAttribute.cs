@@ -27,6 +27,7 @@ namespace Janus.ExtensionUI
         protected PropertyValue<T> _prop;
         protected object _propDefParams;
         protected T _value;
+        private bool _setBeforeBind;
 
         protected EUIAttributeBase() { }
 
@@ -94,17 +95,26 @@ namespace Janus.ExtensionUI
         internal void setProperty(PropertyValue<T> prop)
         {
             this._prop = prop;
+            if (this._setBeforeBind)
+            {
+                prop.Value = this._value;
+            }
         }
 
         /// <summary>
-        /// Writes only when a property is bound; otherwise the assignment is dropped and the local
-        /// value is left unchanged.
+        /// Writes to the bound property; before one is bound the value is held locally and goes
+        /// into the property when Bind attaches it.
         /// </summary>
         internal void setValue(EUIAttributeBase<T> value)
         {
             if (this._prop != null)
             {
                 this._prop.Value = value._value;
+            }
+            else
+            {
+                this._value = value._value;
+                this._setBeforeBind = true;
             }
         }
 

@@ -125,8 +125,8 @@ namespace Janus.MessageHandler
                 return;
             }
 
-            // In character spacing mode the queue timer is started in the spaced branch instead.
-            if (!msg.InhibitTimer && !_characterSpacing)
+            // In character spacing mode a text message's queue timer is started in the spaced branch instead.
+            if (!msg.InhibitTimer && (!_characterSpacing || msg.Message.GetType() == typeof(byte[]) || msg.Message is HTTPMsg))
             {
                 StartQueueTimer(msg.Timeout, msg.Retries);
             }
@@ -152,7 +152,10 @@ namespace Janus.MessageHandler
             {
                 DBG.d("COMMS > SerialControllable");
                 string parm = msg.Message.ToString();
-                StartQueueTimer(msg.Timeout, msg.Retries);
+                if (!msg.InhibitTimer)
+                {
+                    StartQueueTimer(msg.Timeout, msg.Retries);
+                }
                 StartEchoTimer();
                 // Only the first character is sent now. The rest go out one at a time from
                 // SendNextSpacedChar as echoes arrive.
@@ -271,9 +274,9 @@ namespace Janus.MessageHandler
                 bool ok = true;
                 newInputBuffer = _inputBuffer;
 
-                // OnHandleInput is called repeatedly. Each non-null result replaces the buffer and
-                // is parsed again, and a null result ends the loop.
-                while (newInputBuffer != null)
+                // OnHandleInput is called repeatedly. Each non-empty result replaces the buffer and
+                // is parsed again, and a null or empty result ends the loop.
+                while (!string.IsNullOrEmpty(newInputBuffer))
                 {
                     bool possibleMulti = false;
                     bool moreComing = false;

@@ -41,9 +41,8 @@ namespace Janus.Utils
 			}
 			else
 			{
-				// interval.Hours wraps at 24, so 90000 seconds (25 hours) shows as "1:00:00"
-				// because the day part is dropped.
-				display = String.Format("{0:D}:{1:D2}:{2:D2}", interval.Hours, interval.Minutes, interval.Seconds);
+				// Whole hours, days included, so 90000 seconds (25 hours) shows as "25:00:00".
+				display = String.Format("{0:D}:{1:D2}:{2:D2}", (int)interval.TotalHours, interval.Minutes, interval.Seconds);
 			}
 			return display;
 		}
@@ -136,11 +135,11 @@ namespace Janus.Utils
 				}
 			}
 
-			// Duplicates are removed only when there are more than two items, so "3,3" returns [3,
-			// 3] but "3,3,4" returns [3, 4]. Distinct keeps first-seen order.
-			if (range.Count > 2)
+			// Duplicates are removed from any list of two or more items, so "3,3" returns [3] and
+			// "3,3,4" returns [3, 4]. Distinct keeps first-seen order.
+			if (range.Count > 1)
 			{
-				// Remove duplicates from lists greater than 2 items
+				// Remove duplicates from lists of 2 items or more
 				range = range.Distinct().ToList();
 			}
 			return range;

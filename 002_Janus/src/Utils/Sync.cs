@@ -28,12 +28,16 @@ namespace Janus.Utils
         }
 
         /// <summary>
-        /// Disposing only sets the flag; the critical section is neither left nor released here.
+        /// Disposing releases the critical section; it is not left here.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
             if (!_disposed)
             {
+                if (disposing)
+                {
+                    _lock.Dispose();
+                }
                 _disposed = true;
             }
         }

@@ -75,16 +75,15 @@ namespace Janus.Xml
         {
             if (IsNull()) return new Element();
 
-            XElement cur = null;
+            XElement cur = _element;
             XNamespace nsp = _element.GetDefaultNamespace();
 
             foreach (string key in fullName.Split('.'))
             {
-                // cur is null until the first step. If a step finds nothing, the next step
-                // searches from the root again instead of stopping.
+                // cur starts at this element. If a step finds nothing, the path stops there.
                 if (cur == null)
                 {
-                    cur = _element.Element(nsp + key);
+                    break;
                 }
                 else
                 {
@@ -92,7 +91,7 @@ namespace Janus.Xml
                 }
             }
 
-            // A path that fails at its last step yields an empty Element rather than null.
+            // A path that fails at any step yields an empty Element rather than null.
             if (cur == null)
             {
                 return new Element();
@@ -106,11 +105,13 @@ namespace Janus.Xml
         /// </summary>
         public List<Element> GetElementList(string name)
         {
+            if (IsNull()) return new List<Element>();
             return _element.Elements(name).Select(xElement => new Element(xElement)).ToList();
         }
 
         public List<Element> GetElementList()
         {
+            if (IsNull()) return new List<Element>();
             return _element.Elements().Select(xElement => new Element(xElement)).ToList();
         }
 

@@ -146,10 +146,12 @@ namespace Janus.Crestron.JBL.MA_Series {
         }
         
         /// <summary>
-        /// Only the volume handler is disposed here, not the treble or bass handlers.
+        /// Disposes the volume, treble and bass handlers.
         /// </summary>
         public void Dispose(){
             VolumeLevelHandler.Dispose();
+            TrebleLevelHandler.Dispose();
+            BassLevelHandler.Dispose();
         }
     }
 }
