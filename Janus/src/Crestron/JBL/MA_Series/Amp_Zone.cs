@@ -86,7 +86,7 @@ namespace Janus.Crestron.JBL.MA_Series {
                     _comms.StrOutCallbackFn(4, VolumeLevelHandler.PercentLevel + "%");
                 }
                 if(_comms.AnalogOutCallbackFn != null) {
-                    _comms.AnalogOutCallbackFn(1, (ushort)VolumeLevelHandler.AnalogLevel);
+                    _comms.AnalogOutCallbackFn(MaSeries.AnalogJoin.VOLUME, (ushort)VolumeLevelHandler.AnalogLevel);
                 }
             };
             
@@ -98,22 +98,22 @@ namespace Janus.Crestron.JBL.MA_Series {
             // values are sent as a single byte in two's complement, so 12 sends 0, 20 sends 8 and
             // 4 sends 256 - 8 = 252.
             TrebleLevelHandler.onOutputLevelChange = delegate(float level) {
-				ushort num = Convert.ToUInt16(level);
-				int num2 = 12;
-				if ((int)(num) - num2 >= 0) {
-					_comms._setTreble((ushort)(num - num2));
+				ushort value = Convert.ToUInt16(level);
+				int centre = 12;
+				if (value - centre >= 0) {
+					_comms._setTreble((ushort)(value - centre));
 				} else {
-					_comms._setTreble((ushort)(256 - (num2 - num)));
+					_comms._setTreble((ushort)(256 - (centre - value)));
 				}
             };
             // String output 6 shows the signed treble, for example level 9 shows "-3", while
             // analog output 3 carries the unshifted 0 to 24 level.
             TrebleLevelHandler.onFeedbackLevelChange = delegate(float level) {
-                if(comms.StrOutCallbackFn != null) {
+                if(_comms.StrOutCallbackFn != null) {
                     _comms.StrOutCallbackFn(6, (level - 12f).ToString());
                 }
                 if(_comms.AnalogOutCallbackFn != null) {
-                    _comms.AnalogOutCallbackFn(3, (ushort)level);
+                    _comms.AnalogOutCallbackFn(MaSeries.AnalogJoin.SET_TREBLE_LEVEL, (ushort)level);
                 }
             };
             
@@ -123,12 +123,12 @@ namespace Janus.Crestron.JBL.MA_Series {
             
             // Same mapping as treble: level 0 sends 244, level 12 sends 0 and level 24 sends 12.
             BassLevelHandler.onOutputLevelChange = delegate(float level){
-				ushort num = Convert.ToUInt16(level);
-				int num2 = 12;
-				if ((int)(num) - num2 >= 0) {
-					_comms._setBase((ushort)(num - num2));
+				ushort value = Convert.ToUInt16(level);
+				int centre = 12;
+				if (value - centre >= 0) {
+					_comms._setBass((ushort)(value - centre));
 				} else {
-					_comms._setBase((ushort)(256 - (num2 - num)));
+					_comms._setBass((ushort)(256 - (centre - value)));
 				}
             };
             // String output 5 carries the signed bass value and analog output 2 carries the raw 0
@@ -138,7 +138,7 @@ namespace Janus.Crestron.JBL.MA_Series {
                     _comms.StrOutCallbackFn(5, (level - 12f).ToString());
                 }
                 if(_comms.AnalogOutCallbackFn != null) {
-                    _comms.AnalogOutCallbackFn(2, (ushort)level);
+                    _comms.AnalogOutCallbackFn(MaSeries.AnalogJoin.SET_BASS_LEVEL, (ushort)level);
                 }
             };
             

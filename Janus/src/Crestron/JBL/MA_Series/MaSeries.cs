@@ -516,7 +516,7 @@ namespace Janus.Crestron.JBL.MA_Series
             _send(CMD_VOLUME, (byte)level, "SET_VOLUME", BlockTagsType.NONE);
         }
 
-        internal void _setBase(ushort value)
+        internal void _setBass(ushort value)
         {
             _send(CMD_BASS, (byte)value, "SET_BASS", BlockTagsType.NONE);
         }
