@@ -44,7 +44,7 @@ namespace ExtensionSolution
 		{
 			// Only the first word is tested, and any word containing "debug" hands the whole split
 			// array to the debug console.
-			string[] arr = cmd.ToString().Split(' ');
+			string[] arr = cmd.Split(' ');
 			if (arr[0].ToLower().Contains("debug"))
 			{
 				Debug.ConsoleCommand(arr);
@@ -207,7 +207,7 @@ namespace ExtensionSolution
 			switch (type)
 			{
 				// String join 9 carries the current surround mode name.
-				case 9: // current surround mode
+				case MaSeries.SerialJoin.SURROUND_MODE: // current surround mode
 					UpdateSurroundLabel(value.ToString());
 					break;
 				default:
