@@ -69,7 +69,7 @@ namespace AVReceiverSolution
                             };
 
       // The transport is not used; all communication is handled by the MaSeries instance.
-      ((ATransportDriver)transport).Stop();
+      transport.Stop();
       _ipAddress = ipAddress;
 
       DBG.d("IP Addresse " + ipAddress);
@@ -280,25 +280,25 @@ namespace AVReceiverSolution
 
     public override void MuteOn()
     {
-      DBG.i(string.Format("MuteOn"));
+      DBG.i("MuteOn");
       instance.SetMuteOn();
     }
 
     public override void MuteOff()
     {
-      DBG.i(string.Format("MuteOff"));
+      DBG.i("MuteOff");
       instance.SetMuteOff();
     }
 
     public override void PowerOn()
     {
-      DBG.i(string.Format("PowerOn"));
+      DBG.i("PowerOn");
       instance.SetPower("ON");
     }
 
     public override void PowerOff()
     {
-      DBG.i(string.Format("PowerOff"));
+      DBG.i("PowerOff");
       instance.SetPower("OFF");
     }
 
@@ -318,19 +318,19 @@ namespace AVReceiverSolution
 
     public override void PressVolumeUp()
     {
-      DBG.i(string.Format("PressVolumeUp"));
+      DBG.i("PressVolumeUp");
       instance.VolumeRampUp();
     }
 
     public override void PressVolumeDown()
     {
-      DBG.i(string.Format("PressVolumeDown"));
+      DBG.i("PressVolumeDown");
       instance.VolumeRampDown();
     }
 
     public override void ReleaseVolume()
     {
-      DBG.i(string.Format("ReleaseVolume"));
+      DBG.i("ReleaseVolume");
       instance.VolumeRampStop();
     }
 
@@ -438,14 +438,14 @@ namespace AVReceiverSolution
     /// </summary>
     public override bool OverrideZoneIncrementVolume(CommonCommandGroupType zone)
     {
-      DBG.i(string.Format("OverrideZoneIncrementVolume"));
+      DBG.i("OverrideZoneIncrementVolume");
 
       instance.SetPartyVolumeStepUp();
       return true;
     }
     public override bool OverrideZoneDecrementVolume(CommonCommandGroupType zone)
     {
-      DBG.i(string.Format("OverrideZoneDecrementVolume"));
+      DBG.i("OverrideZoneDecrementVolume");
 
       instance.SetPartyVolumeStepDown();
       return true;

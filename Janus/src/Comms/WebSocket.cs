@@ -114,13 +114,13 @@ namespace Janus.Comms
             // previous URL and port unchanged.
             if (string.IsNullOrEmpty(host) || string.IsNullOrEmpty(path))
             {
-                DBG.e(String.Format("IP Address or Path Not set"));
+                DBG.e("IP Address or Path Not set");
                 return;
             }
 
             if (port == 0)
             {
-                DBG.e(String.Format("Port not set"));
+                DBG.e("Port not set");
                 return;
             }
 

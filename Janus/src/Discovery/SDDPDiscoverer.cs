@@ -57,7 +57,7 @@ namespace Janus.Discovery
                 // differ, discovery is restarted so _deviceTypes and _typeIndex can't get out of
                 // step with a running socket.
                 bool same = (deviceTypes.Length == _deviceTypes.Length);
-                for (int i = 0; i < deviceTypes.Length && same != false; i++)
+                for (int i = 0; i < deviceTypes.Length && same; i++)
                 {
                     same = deviceTypes[i] == _deviceTypes[i];
                 }

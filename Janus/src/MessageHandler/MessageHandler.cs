@@ -294,7 +294,7 @@ namespace Janus.MessageHandler
 
                         // The first solicited, complete reply marks the current message handled;
                         // later frames do not clear that.
-                        if (async == false && handled == false)
+                        if (!async && !handled)
                         {
                             handled = !moreComing;
                         }
@@ -363,7 +363,7 @@ namespace Janus.MessageHandler
                 _spacedData = _spacedData.Substring(1);
 
                 // No echo timer is started after the last character.
-                if (!(_spacedData == ""))
+                if (_spacedData != "")
                 {
                     StartEchoTimer();
                 }

@@ -51,7 +51,6 @@ namespace Janus.Xml
         public Element(string key, List<Element> values) : this()
         {
             _element = new XElement(key);
-            _element.Name = key;
             // Elements from the list are added as they are. An element that already has a parent
             // is copied by XElement.Add.
             _element.Add(values.Select(el => el.GetXElement()).ToList());
@@ -145,7 +144,7 @@ namespace Janus.Xml
             }
             else
             {
-                DBG.d($"Unable to parse null as int");
+                DBG.d("Unable to parse null as int");
                 return null;
             }
         }
@@ -161,7 +160,7 @@ namespace Janus.Xml
             }
             else
             {
-                DBG.d($"Unable to parse null as uint16");
+                DBG.d("Unable to parse null as uint16");
                 return null;
             }
         }
@@ -177,7 +176,7 @@ namespace Janus.Xml
             }
             else
             {
-                DBG.d($"Unable to parse null as long");
+                DBG.d("Unable to parse null as long");
                 return null;
             }
         }
@@ -193,7 +192,7 @@ namespace Janus.Xml
             }
             else
             {
-                DBG.d($"Unable to parse null as bool");
+                DBG.d("Unable to parse null as bool");
                 return null;
             }
         }
@@ -228,7 +227,7 @@ namespace Janus.Xml
             }
             else
             {
-                DBG.d($"Unable to parse null as int");
+                DBG.d("Unable to parse null as int");
                 return null;
             }
         }
@@ -244,7 +243,7 @@ namespace Janus.Xml
             }
             else
             {
-                DBG.d($"Unable to parse null as bool");
+                DBG.d("Unable to parse null as bool");
                 return null;
             }
         }

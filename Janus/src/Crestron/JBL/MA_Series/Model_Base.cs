@@ -14,7 +14,7 @@ namespace Janus.Crestron.JBL.MA_Series
         /// <summary>
         /// Logs on every read, so a caller that polls this repeatedly will fill the debug output.
         /// </summary>
-        public virtual bool CompressionDolbyDtsFeature { get { DBG.d($"CompressionDolbyDtsFeature Not Supported"); return false; } }
+        public virtual bool CompressionDolbyDtsFeature { get { DBG.d("CompressionDolbyDtsFeature Not Supported"); return false; } }
         public virtual Dictionary<string, string> InputCommands { get { return new Dictionary<string, string>(); } }
         public virtual List<int> SurroundDecodingModes { get { return new List<int>(); } }
         public virtual List<int> RoomEqModes { get { return new List<int>(); } }

@@ -14,7 +14,7 @@ namespace Janus.Crestron.JBL.MA_Series
 
     public virtual bool CompressionDolbyDtsFeature
     {
-      get { DBG.d(string.Format("CompressionDolbyDtsFeature Not Supported")); return false; }
+      get { DBG.d("CompressionDolbyDtsFeature Not Supported"); return false; }
     }
 
     public virtual Dictionary<string, string> InputCommands
